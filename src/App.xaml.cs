@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace SxCalculator
+{
+	/// <summary>
+	/// アプリケーション（MainWindowを開く）
+	/// </summary>
+	public partial class App : Application
+	{
+	}
+}
