@@ -252,7 +252,8 @@ namespace SxCalculator
 			}
 			KeyType = Enum.Parse<Key.KeyTypes>(Get("KeyType", KeyType));
 			HasBgBrush = bool.Parse(Get("HasBgBrush", HasBgBrush));
-			if (values.TryGetValue("BgBrush", out var brush))
+			// An image that no longer exists leaves the background as it is.
+			if (values.TryGetValue("BgBrush", out var brush) && !(brush.StartsWith("image:") && !File.Exists(brush.Substring(6))))
 			{
 				BgBrush = brush.StartsWith("image:") ? new ImageBrush(new BitmapImage(new Uri(brush.Substring(6)))) { Stretch = Stretch.UniformToFill } : SDrawing.ColorBrush(brush);
 			}
