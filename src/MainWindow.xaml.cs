@@ -118,7 +118,8 @@ namespace SxCalculator
 			get { return Path.Combine(AppDataFolder, "variables.txt"); }
 		}
 
-		private string ScriptsDir
+		//スクリプトフォルダ
+		internal static string ScriptsDir
 		{
 			get { return Path.Combine(AppDataFolder, "script\\scripts"); }
 		}

@@ -194,8 +194,7 @@ namespace SxCalculator
 		//設定を保存
 		public void SaveSettings()
 		{
-			var values = GetValues(false);
-			File.WriteAllLines(SettingsPath, values.Select(v => v.Key + "=" + v.Value));
+			File.WriteAllLines(SettingsPath, GetValues(false));
 		}
 
 		//設定を読み込み（ファイルがない時は既定値のまま）
@@ -207,8 +206,8 @@ namespace SxCalculator
 			}
 		}
 
-		//設定値を「名前=値」にする（lookOnlyならスキンの見た目だけ）
-		private Dictionary<string, string> GetValues(bool lookOnly)
+		//設定値を「名前=値」の行にする（lookOnlyならスキンの見た目だけ）
+		private IEnumerable<string> GetValues(bool lookOnly)
 		{
 			var values = new Dictionary<string, string>();
 			for (int i = 0; i < ColorSets.Count; i++)
@@ -236,7 +235,7 @@ namespace SxCalculator
 				values["TextEditorCommandLineOption"] = TextEditorCommandLineOption;
 				values["DisplayPresetSkins"] = DisplayPresetSkins.ToString();
 			}
-			return values;
+			return values.Select(v => v.Key + "=" + v.Value);
 		}
 
 		//「名前=値」の行を設定に戻す（ない値はそのまま）
@@ -252,15 +251,26 @@ namespace SxCalculator
 			}
 			KeyType = Enum.Parse<Key.KeyTypes>(Get("KeyType", KeyType));
 			HasBgBrush = bool.Parse(Get("HasBgBrush", HasBgBrush));
-			// An image that no longer exists leaves the background as it is.
-			if (values.TryGetValue("BgBrush", out var brush) && !(brush.StartsWith("image:") && !File.Exists(brush.Substring(6))))
+			if (values.TryGetValue("BgBrush", out var brush))
 			{
-				BgBrush = brush.StartsWith("image:") ? new ImageBrush(new BitmapImage(new Uri(brush.Substring(6)))) { Stretch = Stretch.UniformToFill } : SDrawing.ColorBrush(brush);
+				if (!brush.StartsWith("image:"))
+				{
+					BgBrush = SDrawing.ColorBrush(brush);
+				}
+				// An image that no longer exists leaves the background as it is.
+				else if (File.Exists(brush.Substring(6)))
+				{
+					BgBrush = new ImageBrush(new BitmapImage(new Uri(brush.Substring(6)))) { Stretch = Stretch.UniformToFill };
+				}
 			}
 			HasBgOverColor = bool.Parse(Get("HasBgOverColor", HasBgOverColor));
 			BgOverColor = Get("BgOverColor", BgOverColor);
 			SeVolume = float.Parse(Get("SeVolume", SeVolume), CultureInfo.InvariantCulture);
-			ShowHotKey = new HotKey(Get("ShowHotKey", ShowHotKey.Key));
+			// Only a stored hotkey is registered again (a skin holds none).
+			if (values.TryGetValue("ShowHotKey", out var hotKey))
+			{
+				ShowHotKey = new HotKey(hotKey);
+			}
 			DisplayForProgrammer = bool.Parse(Get("DisplayForProgrammer", DisplayForProgrammer));
 			DisplayHelpButton = bool.Parse(Get("DisplayHelpButton", DisplayHelpButton));
 			HistoryMaxCount = int.Parse(Get("HistoryMaxCount", HistoryMaxCount), CultureInfo.InvariantCulture);
@@ -288,7 +298,7 @@ namespace SxCalculator
 			info.FileName = TextEditorPath;
 			info.CreateNoWindow = true;
 			info.UseShellExecute = false;
-			info.ArgumentList.Add(System.IO.Path.Combine(MainWindow.AppDataFolder, "script\\scripts", line.Name));
+			info.ArgumentList.Add(System.IO.Path.Combine(MainWindow.ScriptsDir, line.Name));
 			//「$」を行番号にしたオプション
 			var option = (TextEditorCommandLineOption ?? string.Empty).Replace("$", line.LineNumber.ToString(CultureInfo.InvariantCulture));
 			foreach (var argument in option.Split(' ', StringSplitOptions.RemoveEmptyEntries))
@@ -318,7 +328,7 @@ namespace SxCalculator
 			{
 				WriteEntry(zip, "title.txt", title);
 				zip.CreateEntryFromFile(preview, "preview.jpeg");
-				WriteEntry(zip, "skin.txt", string.Join("\n", GetValues(true).Select(v => v.Key + "=" + v.Value)));
+				WriteEntry(zip, "skin.txt", string.Join("\n", GetValues(true)));
 			}
 
 			//スキンフォルダの場合は一覧を読みなおし
