@@ -319,10 +319,10 @@ namespace SxCalculator
 			// meanwhile. _noClose keeps Settings_Closing from saving while the packer is writing.
 			this._noClose = true;
 
-			new Thread(() =>
+			var thread = new Thread(() =>
 			{
-				// A WPF SaveFileDialog is created on a new thread here. Its ShowDialog is called
-				// there, not on the UI thread.
+				// A WPF SaveFileDialog is created on a new STA thread here. Its ShowDialog is
+				// called there, not on the UI thread.
 				var dialog = new SaveFileDialog();
 
 				dialog.DefaultExt = ".txt";
@@ -377,14 +377,16 @@ namespace SxCalculator
 					// RunOnUIThread.
 					this._noClose = false;
 				}
-			}).Start();
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
 		}
 
 		private void ImportSettingsButton_Click(object sender, RoutedEventArgs e)
 		{
 			this._noClose = true;
 
-			new Thread(() =>
+			var thread = new Thread(() =>
 			{
 				var dialog = new OpenFileDialog();
 				dialog.DefaultExt = ".txt";
@@ -446,7 +448,9 @@ namespace SxCalculator
 				{
 					this._noClose = false;
 				}
-			}).Start();
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
 		}
 
 		private void Close_Click(object sender, RoutedEventArgs e)
@@ -543,11 +547,11 @@ namespace SxCalculator
 				textBox.Text = colorText;
 
 				//プレビューの表示を変更
-				this._calcTypeBox.SystemColors = _settings.SystemColors;
+				this._calcTypeBox.SystemColors = _settings.CalcTextColors;
 				this._calcTypeBox.Update();
-				this._calcTextBox.SystemColors = _settings.SystemColors;
+				this._calcTextBox.SystemColors = _settings.CalcTextColors;
 				this._calcTextBox.Update();
-				this._calcResultBox.SystemColors = _settings.SystemColors;
+				this._calcResultBox.SystemColors = _settings.CalcTextColors;
 				this._calcResultBox.Update();
 
 				_calcBorder.Background = _settings.SystemColors[0];
