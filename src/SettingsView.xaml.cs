@@ -361,7 +361,7 @@ namespace SxCalculator
 							throw new Exception();
 						}
 					}
-					catch (Exception e2)
+					catch (Exception)
 					{
 						STask.RunOnUIThread(() =>
 						{
@@ -434,7 +434,7 @@ namespace SxCalculator
 							this._noClose = false;
 						});
 					}
-					catch (Exception e2)
+					catch (Exception)
 					{
 						STask.RunOnUIThread(() =>
 						{
@@ -462,14 +462,14 @@ namespace SxCalculator
 		{
 			try
 			{
-				var hotkey = new HotKey(text, false);
+				new HotKey(text, false);
 
 				// The hotkey is only parsed to validate it, and the parsed object is discarded.
 				// The flag it sets is what blocks tab changes and closing.
 				_hotkeyError = false;
 				return null;
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
 				_hotkeyError = true;
 				return MainWindow.GetStr("Illegal hot key.", "不正なホットキーです。");
@@ -483,7 +483,7 @@ namespace SxCalculator
 			try
 			{
 				//カラーの正当性をチェック
-				var color = SRGBA.FromObject(text);
+				SRGBA.FromObject(text);
 				// The text box leaves the error set as soon as its text parses as a color. Closing
 				// and tab changes stay blocked while any box remains in the set.
 				if (_errorColors.Contains(textBox))
@@ -515,7 +515,7 @@ namespace SxCalculator
 
 				return null;
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
 				_errorColors.Add(textBox);
 				return MainWindow.GetStr("Illegal color text.", "不正なカラーです。");
@@ -1068,7 +1068,7 @@ namespace SxCalculator
 				{
 					Process.Start(info);
 				}
-				catch (Exception e2)
+				catch (Exception)
 				{
 					SMessageBox.Error(MainWindow.GetStr("Unable to open by the text editor, check the settings of the text editor.", "テキストエディタを開けません、テキストエディタの設定を確認してください。")).ShowDialog();
 				}
@@ -1396,7 +1396,7 @@ namespace SxCalculator
 							}
 						}
 					}
-					catch (Exception e)
+					catch (Exception)
 					{
 						//Nop
 					}
@@ -1571,7 +1571,7 @@ namespace SxCalculator
 						//スキンセットを読みこみ
 						this._settings.LoadSkinSets();
 					}
-					catch (Exception e)
+					catch (Exception)
 					{
 						//Nop
 					}
@@ -1630,7 +1630,7 @@ namespace SxCalculator
 
 				return true;
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
 				return false;
 			}
