@@ -239,7 +239,7 @@ namespace SxCalculator
 			_settings.SeVolume = (float)_seVolume.Value;
 		}
 
-		private void CalcTypeBox_SelectionChanged(object sendder, SCalcTextBox.SCalcTextBox.DisplayMode mode)
+		private void CalcTypeBox_SelectionChanged(object sender, SCalcTextBox.SCalcTextBox.DisplayMode mode)
 		{
 			//計算結果の表示タイプが変更された時
 			this._calcResultBox.ResultDisplayMode = mode;
@@ -1600,7 +1600,7 @@ namespace SxCalculator
 			// The target is the entry assembly's folder plus its base name with ".exe". The helper
 			// executable is expected in that same folder.
 			targetPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(targetPath), System.IO.Path.GetFileNameWithoutExtension(targetPath) + ".exe");
-			var regiserStartupPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(targetPath), "RegisterStartup.exe");
+			var registerStartupPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(targetPath), "RegisterStartup.exe");
 
 			string arguments;
 			if (!isRegistering)
@@ -1620,7 +1620,7 @@ namespace SxCalculator
 			var proc = new Process();
 			try
 			{
-				proc.StartInfo.FileName = regiserStartupPath;
+				proc.StartInfo.FileName = registerStartupPath;
 				proc.StartInfo.Arguments = arguments;
 				// RunAs asks for elevation. If the user declines, Start throws and this method
 				// returns false.
