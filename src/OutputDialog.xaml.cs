@@ -38,11 +38,11 @@ namespace SxCalculator
             this.Left = MainWindow.Self.Left + MainWindow.Self.Width;
             // Clears the flag after a short delay so the location change events raised by the
             // initial placement are still ignored.
-            new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+            new System.Threading.Thread(() =>
             {
                 System.Threading.Thread.Sleep(50);
                 IsLocationChanging = false;
-            })).Start();
+            }).Start();
         }
 
         private void SDialog_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -58,16 +58,16 @@ namespace SxCalculator
         internal void GoLastLine()
         {
             // The delay gives the list time to add the new item before it is scrolled into view.
-            new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+            new System.Threading.Thread(() =>
             {
                 System.Threading.Thread.Sleep(50);
-                SSys.STask.RunOnUIThread(new Action(() =>
+                SSys.STask.RunOnUIThread(() =>
                 {
                     // Assumes Output holds at least one line; an empty list would throw here.
                     Settings.ScriptOutputLine l = MainWindow.Settings.Output[MainWindow.Settings.Output.Count - 1];
                     _output.ScrollIntoView(l);
-                }));
-            })).Start();
+                });
+            }).Start();
         }
 
         private void Output_MouseDoubleClick(object sender, MouseButtonEventArgs e)

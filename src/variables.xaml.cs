@@ -142,7 +142,7 @@ namespace SxCalculator
 			// Right after Add, the ListBox has not yet generated a container for the new item, so
 			// FindListBoxItemVisual would find nothing. The thread waits UIWaitTimeInMilliSeconds
 			// and then sets up the row back on the UI thread.
-			new Thread(new ThreadStart(() => {
+			new Thread(() => {
 				Thread.Sleep(MainWindow.UIWaitTimeInMilliSeconds);
 				STask.RunOnUIThread(() => {
 					try
@@ -151,7 +151,7 @@ namespace SxCalculator
 					}
 					catch { }
 				});
-			})).Start();
+			}).Start();
 		}
 
 		/// <summary>
@@ -238,7 +238,7 @@ namespace SxCalculator
 
 			// Same delay as in Add_Click: item containers must exist before SetupListItem can find
 			// the icon and text box of each row.
-			new Thread(new ThreadStart(() => {
+			new Thread(() => {
 				Thread.Sleep(MainWindow.UIWaitTimeInMilliSeconds);
                 STask.RunOnUIThread(() => {
                     try
@@ -250,7 +250,7 @@ namespace SxCalculator
                     }
                     catch { }
                 });
-            })).Start();
+            }).Start();
 		}
 
         /// <summary>
