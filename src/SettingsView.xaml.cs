@@ -52,8 +52,7 @@ namespace SxCalculator
 
 			SettingsView.Self = this;
 
-			var appDataFolder = MainWindow.AppDataFolder;
-			_scriptsDir = System.IO.Path.Combine(appDataFolder, "script\\scripts");
+			_scriptsDir = MainWindow.ScriptsDir;
 		}
 
 		//--------------------------------------------------------------------
